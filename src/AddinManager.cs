@@ -70,6 +70,17 @@ namespace AddinExpress.AddIns.xlSmartToolbar
         #region Module events
 
         /// <summary>
+        /// Hooks the workbook, selection and command bar events once the host has connected.
+        /// </summary>
+        void onAddinInitialize(object sender, EventArgs e)
+        {
+            events.NewWorkbook += onNewWorkbook;
+            events.WorkbookOpen += onWorkbookOpen;
+            events.SheetSelectionChange += onSheetSelectionChange;
+            module.CommandBarsUpdate += onCommandBarsUpdate;
+        }
+
+        /// <summary>
         /// Only message 2079 is handled. Its WParam carries a pointer to an unmanaged string, which
         /// is read as a control id and passed to MSOUtils.Click.
         /// </summary>
@@ -599,7 +610,7 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
                 // returned, so every control built above must not keep using it after
                 // construction.
                 if (cmdBars != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cmdBars);
+                    Common.adxUtils.ReleaseComObject(cmdBars);
                 cmdBars = null;
             }
             // This is reached only when building a control throws. Callers then get null rather
@@ -672,10 +683,10 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
             {
 
                 if (selection != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Common.adxUtils.ReleaseComObject(selection);
                 selection = null;
                 if (interior != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(interior);
+                    Common.adxUtils.ReleaseComObject(interior);
                 interior = null;
 
             }
@@ -777,7 +788,7 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
                     string ver = assembly.GetName().Version.ToString();
                     AddinExpress.AddIns.Common.Messages.ShowWarning(
                         string.Format(
-                            AddinExpress.AddIns.Templates.Localization.messages.NotSupportVersionFormat,
+                            Localization.messages.NotSupportVersionFormat,
                             Localization.strings.ProductName, ver),
                         Localization.strings.ProductNameShort);
                     return;
@@ -828,7 +839,7 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
             finally
             {
                 if (cmdBars != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cmdBars);
+                    Common.adxUtils.ReleaseComObject(cmdBars);
                 cmdBars = null;
             }
         }
@@ -889,7 +900,7 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
             {
  
                 if (selection != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Common.adxUtils.ReleaseComObject(selection);
                 selection = null;
 
             }
@@ -971,11 +982,11 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
             {
 
                 if (selection != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Common.adxUtils.ReleaseComObject(selection);
                 selection = null;
 
                 if (font != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
+                    Common.adxUtils.ReleaseComObject(font);
                 font = null;
 
             }
@@ -1006,11 +1017,11 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
             {
 
                 if (selection != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Common.adxUtils.ReleaseComObject(selection);
                 selection = null;
 
                 if (font != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
+                    Common.adxUtils.ReleaseComObject(font);
                 font = null;
 
             }

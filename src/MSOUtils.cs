@@ -35,7 +35,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally 
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       return null;
@@ -69,7 +69,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       return null;
@@ -109,7 +109,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       return null;
@@ -142,7 +142,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       return null;
@@ -175,7 +175,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
     }
@@ -205,7 +205,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       return true;
@@ -239,7 +239,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
       // Failure here reports pressed, which is not the same as the false returned for a null
@@ -298,11 +298,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar
         // Both COM objects are released even when an early return or exception leaves the try
         // block.
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
 
         if (ribbonBar != null)
-          Marshal.ReleaseComObject(ribbonBar);
+          Common.adxUtils.ReleaseComObject(ribbonBar);
         ribbonBar = null;
       }
     }
@@ -328,11 +328,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar
       finally
       {
         if (commandBars != null)
-          Marshal.ReleaseComObject(commandBars);
+          Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
 
         if (ribbonBar != null)
-          Marshal.ReleaseComObject(ribbonBar);
+          Common.adxUtils.ReleaseComObject(ribbonBar);
         ribbonBar = null;
       }
     }

@@ -482,14 +482,14 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 											null, cbs, new object[] { "FontShadingColorMoreColorsDialog", 16, 16 });
 				if (oImage == null)	{ return null; }
 
-				result = MSO2005.IPictureDispConverter.ConvertPixelByPixel((MSO2005.IPictureDisp)oImage);
+				result = IPictureDispConverter.ConvertPixelByPixel((MSO2005.IPictureDisp)oImage);
 				System.Diagnostics.Debug.Assert(result != null, "Image is null.");
 			}
 			catch (Exception) {}
 			finally 
 			{				
 				// Only the CommandBars reference is released here.
-				if (cbs != null) { Marshal.ReleaseComObject(cbs); }
+				if (cbs != null) { adxUtils.ReleaseComObject(cbs); }
 				cbs = null;
 			}
 

@@ -46,5 +46,14 @@ namespace AddinExpress.AddIns.xlSmartToolbar.Localization {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1} does not support this version of Excel..
+        /// </summary>
+        internal static string NotSupportVersionFormat {
+            get {
+                return ResourceManager.GetString("NotSupportVersionFormat", resourceCulture);
+            }
+        }
     }
 }
