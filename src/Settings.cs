@@ -15,6 +15,17 @@ namespace AddinExpress.AddIns.xlSmartToolbar
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Sets each value to itself first: Mono's settings provider saves a value that was never
+        /// set as empty, which the next start would read as Color.Empty.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+                this[property.Name] = this[property.Name];
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("Yellow")]
         public Color LastFillColor
         {

@@ -371,8 +371,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				// Setting the color to what should be displayed in the pop-up
 				((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, ColorTranslator.ToOle(this.Color));
 
-				// Show returns true only when the user confirms. On cancel, neither the colour nor
-				// the palette slot is touched here.
+				// Show returns true only when the user confirms. On cancel, the colour stays and
+				// only the palette slot is restored.
 				if (dlg.Show(themeColorIndex
 					, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value
 					, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value
@@ -391,6 +391,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 					base.OnClick(EventArgs.Empty);
 				}
+				else
+					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, curColor); // restoring
 			}
 			finally
 			{

@@ -22,7 +22,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
   /// and tips, its enabled and pressed states, and a click that runs the command.
   /// </summary>
   public class ToolbarControl : System.Windows.Forms.UserControl {
-    private ToolTip toolTip = new ToolTip();
+    private ToolTip toolTip = new ToolTip { ShowAlways = true };
     private Image image;
     private string screenTip;
     private string superTip;
