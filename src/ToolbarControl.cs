@@ -57,13 +57,13 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
     }
 
     /// <summary>
-    /// The title of the tooltip.
+    /// The title of the tooltip, or its text when there is no super tip.
     /// </summary>
     public string ScreenTip {
       get { return this.screenTip; }
       set {
         this.screenTip = value;
-        this.toolTip.ToolTipTitle = value;
+        this.updateToolTip();
       }
     }
 
@@ -74,8 +74,14 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
       get { return this.superTip; }
       set {
         this.superTip = value;
-        this.toolTip.SetToolTip(this, value);
+        this.updateToolTip();
       }
+    }
+
+    private void updateToolTip() {
+      bool hasSuperTip = !string.IsNullOrEmpty(this.superTip);
+      this.toolTip.ToolTipTitle = hasSuperTip ? this.screenTip : string.Empty;
+      this.toolTip.SetToolTip(this, hasSuperTip ? this.superTip : this.screenTip);
     }
 
     public bool Pressed {

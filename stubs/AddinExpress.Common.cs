@@ -1,9 +1,8 @@
 // Stand-in for the add-in framework's shared helpers (AddinExpress.AddIns.Common): the module
-// interfaces, the task pane manager, DPI scaling, warnings, help links, the about form and support
-// mail, COM release, the Excel application helper and the base form.
+// interfaces, the task pane manager, DPI scaling, warnings, the help viewer (it prints the link),
+// the about form and support mail, COM release, the Excel application helper and the base form.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -96,7 +95,7 @@ namespace AddinExpress.AddIns.Common
     {
         public static void ShowHelp(string link)
         {
-            Process.Start(link);
+            Console.WriteLine("Help: " + link);
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for Excel (Microsoft.Office.Interop.Excel), the host program: the selection and its
 // formats, the workbook palette, the edit-colour dialog, the workbook events and a main window
-// with a ribbon strip, a label that shows the selection and room for task panes at its edges.
+// with a ribbon strip, a selector of a few cells and a chart, a label that shows the selection and
+// room for task panes at its edges.
 // It prints each command it runs and each change to the selection.
 using System;
 using System.Drawing;
@@ -20,6 +21,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         private object selection;
         private Label status = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
+        private ComboBox selector = new ComboBox { Dock = DockStyle.Left, DropDownStyle = ComboBoxStyle.DropDownList };
 
         public Form MainWindow = new Form { Text = "Excel", Size = new Size(1280, 480) };
         public FlowLayoutPanel Ribbon = new FlowLayoutPanel { Dock = DockStyle.Top, Height = CommandBars.RibbonExpandedHeight };
@@ -31,11 +33,15 @@ namespace Microsoft.Office.Interop.Excel
         {
             CommandBars = new CommandBars();
             CommandBars.OnUpdate += (sender, e) => showState();
+            MainWindow.Shown += (sender, e) => CommandBars.RaiseUpdate();
             Dialogs = new Dialogs(this);
             UserControl = true;
             Version = "16.0";
-            MainWindow.Controls.AddRange(new Control[] { status, Ribbon });
+            MainWindow.Controls.AddRange(new Control[] { status, selector, Ribbon });
             selection = new Range("A1") { Application = this };
+            selector.Items.AddRange(new object[] { selection, new Range("B2"), new Range("C3"), "Chart 1" });
+            selector.SelectedIndex = 0;
+            selector.SelectionChangeCommitted += (sender, e) => Selection = selector.SelectedItem;
             showState();
         }
 

@@ -17,7 +17,8 @@ namespace Microsoft.Office.Core
         private CommandBar ribbon = new CommandBar { Height = RibbonExpandedHeight };
         private HashSet<string> toggles = new HashSet<string> { "Bold", "Italic", "Underline", "AlignTopExcel", "AlignMiddleExcel", "AlignBottomExcel", "AlignLeft", "AlignCenter", "AlignRight" };
         private HashSet<string> pressed = new HashSet<string>();
-        private HashSet<string> disabled = new HashSet<string>();
+        // Paste stays disabled until Cut or Copy has run, as while the clipboard is empty.
+        private HashSet<string> disabled = new HashSet<string> { "Paste" };
 
         /// <summary>Raised after each command and each change of the selection.</summary>
         public event EventHandler OnUpdate;
@@ -72,6 +73,8 @@ namespace Microsoft.Office.Core
             Console.WriteLine("ExecuteMso " + idMso);
             if (idMso == "MinimizeRibbon")
                 ribbon.Height = ribbon.Height == RibbonExpandedHeight ? RibbonMinimizedHeight : RibbonExpandedHeight;
+            if (idMso == "Cut" || idMso == "Copy")
+                disabled.Remove("Paste");
             if (toggles.Contains(idMso) && !pressed.Remove(idMso))
                 pressed.Add(idMso);
             RaiseUpdate();

@@ -215,7 +215,7 @@ public class JobTests
     }
 
     [Fact]
-    public void HelpMenu_AboutShowsNameAndVersionHelpAndSupportOpenLinks()
+    public void HelpMenu_AboutShowsNameAndVersionHelpPrintsLinkSupportOpensMail()
     {
         using (var host = new Host())
         {
@@ -227,7 +227,8 @@ public class JobTests
             Assert.Contains(strings.ProductName, about.Controls[0].Text);
             Assert.Contains(typeof(AddinModule).Assembly.GetName().Version.ToString(), about.Controls[0].Text);
             about.Close();
-            Assert.Throws<Win32Exception>(() => Host.Click(host.Item(help, "Help")));
+            Host.Click(host.Item(help, "Help"));
+            Assert.Contains("Help: " + strings.ProductHelpLink, host.Output.ToString());
             Assert.Throws<Win32Exception>(() => Host.Click(host.Item(help, "Support")));
         }
     }

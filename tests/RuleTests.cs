@@ -70,6 +70,34 @@ public class RuleTests
     }
 
     [Fact]
+    public void NonRangeSelection_FormatFontSizeAndColoursLeaveItAloneAndRangeGetsNextFormat()
+    {
+        using (var host = new Host())
+        {
+            host.Excel.AddWorkbook();
+            var range = host.Range;
+            var formats = host.DropDown("FormatCellsNumberDialog");
+            var font = host.DropDown("FormatCellsFontDialog");
+            var nameBox = (ComboBox)font.PopupForm.PopupControls[0].Controls[0];
+            host.Excel.Selection = "Chart 1";
+
+            Host.MouseClick(formats, 45, 5);
+            Host.Click(host.Item(formats, "0.00%"));
+            Host.Choose(nameBox, nameBox.Items.Count - 1);
+            Host.Choose((ComboBox)font.PopupForm.PopupControls[1].Controls[0], 0);
+            Host.MouseClick(host.Item(font, "CellFillColorPicker"), 5, 5);
+            Host.MouseClick(host.Item(font, "FontColorPicker"), 5, 5);
+            Assert.Equal(new object[] { "General", "Calibri", 11.0, 0, 16777215 },
+                new[] { range.NumberFormat, range.Font.Name, range.Font.Size, range.Font.Color, range.Interior.Color });
+
+            host.Excel.Selection = range;
+            Host.MouseClick(formats, 45, 5);
+            Host.Click(host.Item(formats, "0.00%"));
+            Assert.Equal("0.00%", range.NumberFormat);
+        }
+    }
+
+    [Fact]
     public void MoreColors_OkAppliesChosenColourAndRestoresSlotCancelChangesNothing()
     {
         using (var host = new Host())
