@@ -20,7 +20,7 @@ namespace Microsoft.Office.Core
         // Paste stays disabled until Cut or Copy has run, as while the clipboard is empty.
         private HashSet<string> disabled = new HashSet<string> { "Paste" };
 
-        /// <summary>Raised after each command and each change of the selection.</summary>
+        /// <summary>Raised when the main window shows, after each command and each change of the selection.</summary>
         public event EventHandler OnUpdate;
 
         public CommandBar this[string name]
