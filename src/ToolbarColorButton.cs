@@ -365,7 +365,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 					return;
 
 				// Keep the slot's value before overwriting it, so the palette can be restored once
-				// the user confirms.
+				// the dialog closes, confirmed or not.
 				curColor = ((Microsoft.Office.Interop.Excel._Workbook)wb).get_Colors(themeColorIndex);
 
 				// Setting the color to what should be displayed in the pop-up
