@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 
@@ -80,8 +81,15 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
 
     private void updateToolTip() {
       bool hasSuperTip = !string.IsNullOrEmpty(this.superTip);
-      this.toolTip.ToolTipTitle = hasSuperTip ? this.screenTip : string.Empty;
-      this.toolTip.SetToolTip(this, hasSuperTip ? this.superTip : this.screenTip);
+      this.toolTip.ToolTipTitle = hasSuperTip ? withLineBreaks(this.screenTip) : string.Empty;
+      this.toolTip.SetToolTip(this, withLineBreaks(hasSuperTip ? this.superTip : this.screenTip));
+    }
+
+    /// <summary>
+    /// The tips mark their line breaks with &lt;br&gt;: each becomes a line break, in place of the line end before it.
+    /// </summary>
+    private static string withLineBreaks(string tip) {
+      return tip == null ? null : Regex.Replace(tip, @"\r?\n?<br/?>", "\n").Trim();
     }
 
     public bool Pressed {
