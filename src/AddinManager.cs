@@ -319,7 +319,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
                 fontPopup.PopupControls.Add(fontBox);
                 ToolbarFontSizeDropDown fontSizeBox = new ToolbarFontSizeDropDown();
                 fontSizeBox.FontSizeChanged += onFontSizeChanged;
-                fontSizeBox.ScreenTip = Localization.ui.fontDropDownScreenTip;
+                fontSizeBox.ScreenTip = Localization.ui.fontSizeDropDownScreenTip;
                 fontSizeBox.SuperTip = Localization.ui.fontSizeDropDownSuperTip;
                 fontPopup.PopupControls.Add(fontSizeBox);
                 fontPopup.PopupControls.Add(new ToolbarLongSeparator());
@@ -688,6 +688,9 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
                 if (interior != null)
                     Common.adxUtils.ReleaseComObject(interior);
                 interior = null;
+                if (font != null)
+                    Common.adxUtils.ReleaseComObject(font);
+                font = null;
 
             }
 

@@ -171,15 +171,15 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
       var height = ds.dsBm.bmHeight;
       var bitmap = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
       IPictureDispConverter.RGBQUAD* argbs = (IPictureDispConverter.RGBQUAD*)ds.dsBm.bmBits;
-      // DIB rows may be stored bottom-up; y is used as given, so any flip comes from the source
-      // layout.
+      // A DIB with a positive height stores its rows bottom-up, so source row y is the bitmap's
+      // row height - 1 - y.
       for (int x = 0; x < ds.dsBmih.biWidth; x++) {
         for (int y = 0; y < ds.dsBmih.biHeight; y++) {
           int relativeWidth = y * ds.dsBmih.biWidth + x;
           if (argbs[relativeWidth].rgbReserved == 0)
             continue;
           // Uses the stored alpha and colour without un-premultiplying.
-          bitmap.SetPixel(x, y,
+          bitmap.SetPixel(x, height - 1 - y,
                           System.Drawing.Color.FromArgb(argbs[relativeWidth].rgbReserved, argbs[relativeWidth].rgbRed, argbs[relativeWidth].rgbGreen, argbs[relativeWidth].rgbBlue));
         }
       }

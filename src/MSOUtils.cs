@@ -93,6 +93,13 @@ namespace AddinExpress.AddIns.xlSmartToolbar
         srcImage = IPictureDispConverter.ConvertPixelByPixel((AddinExpress.MSO.IPictureDisp)imagePictureDisp);
       } 
       catch (Exception) {;}
+      finally
+      {
+        // The bitmap is a copy, so the picture is released once converted.
+        if (imagePictureDisp != null)
+          Common.adxUtils.ReleaseComObject(imagePictureDisp);
+        imagePictureDisp = null;
+      }
       return srcImage;
     }
 
@@ -242,9 +249,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
           Common.adxUtils.ReleaseComObject(commandBars);
         commandBars = null;
       }
-      // Failure here reports pressed, which is not the same as the false returned for a null
-      // result.
-      return true;
+      // Failure here reports not pressed, as a null result does.
+      return false;
     }
 
     public static bool GetPressed(Microsoft.Office.Core.CommandBars commandBars, string idMso)
@@ -258,7 +264,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
           return Convert.ToBoolean(objEnabled);
       }
       catch (Exception) { ;}
-      return true;
+      return false;
     }
     
     /// <summary>

@@ -391,11 +391,13 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 					base.OnClick(EventArgs.Empty);
 				}
-				else
-					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, curColor); // restoring
 			}
 			finally
 			{
+				// Once the slot was read, it is restored on every exit, so a cancelled or failed
+				// dialog leaves the palette as it was too.
+				if (curColor != null)
+					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, curColor); // restoring
 				// Runs on every exit, including the early returns above, so the COM references
 				// obtained so far are released.
 				adxUtils.ReleaseComObject(dialogs);

@@ -233,7 +233,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 			// Standard colors rectangle
 			this.rectStandardColors = new Rectangle(rectContent.X, rectStandardColorsCaption.Bottom, 
-				rectContent.Width - defaultColorButtonsMargins * 2, colorButtonHeight + defaultColorButtonsMargins * 2);
+				rectContent.Width, colorButtonHeight + defaultColorButtonsMargins * 2);
 
 			// More colors button rectangle
 			this.rectMoreColorsButton = new Rectangle(this.rectContent.X, rectStandardColors.Bottom, rectContent.Width, 
@@ -488,7 +488,9 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			catch (Exception) {}
 			finally 
 			{				
-				// Only the CommandBars reference is released here.
+				// The image is a copy, so the picture is released along with CommandBars.
+				if (oImage != null) { adxUtils.ReleaseComObject(oImage); }
+				oImage = null;
 				if (cbs != null) { adxUtils.ReleaseComObject(cbs); }
 				cbs = null;
 			}
@@ -535,6 +537,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 						rectButton.Y + Convert.ToInt32((rectButton.Height - size.Height) / 2) + 1,
 						size.Width, size.Height - 1);
 				g.DrawImage(moreColorsImage, rectImage);
+				moreColorsImage.Dispose(); moreColorsImage = null;
 			}
 		}
 

@@ -135,9 +135,9 @@ public class RuleTests
     }
 
     [Fact]
-    public void MSOUtils_FailureReportsEnabledAndPressed()
+    public void MSOUtils_FailureReportsEnabledAndNotPressed()
     {
         Assert.True(MSOUtils.GetEnabled(null, "Bold"));
-        Assert.True(MSOUtils.GetPressed(null, "Bold"));
+        Assert.False(MSOUtils.GetPressed(null, "Bold"));
     }
 }
