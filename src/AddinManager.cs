@@ -253,30 +253,30 @@ namespace AddinExpress.AddIns.xlSmartToolbar
         private static ToolbarPopup getHelpAboutPopupButtons()
         {
             ToolbarPopup toolbarPopup = new ToolbarPopup();
-            ToolbarButton onTollbarButtonAbout = new ToolbarButton();
-            onTollbarButtonAbout.Image = Images.about;
-            onTollbarButtonAbout.Text = Localization.ui.buttonAboutTitle;
-            onTollbarButtonAbout.Click += onHelpAboutButtonClicked;
-            onTollbarButtonAbout.ScreenTip = Localization.ui.buttonAboutScreenTip;
-            onTollbarButtonAbout.SuperTip = Localization.ui.buttonAboutSuperTip;
-            onTollbarButtonAbout.Tag = "About";
-            toolbarPopup.PopupControls.Add(onTollbarButtonAbout);
-            ToolbarButton onTollbarButtonHelp = new ToolbarButton();
-            onTollbarButtonHelp.Image = Images.help;
-            onTollbarButtonHelp.Text = Localization.ui.buttonHelpTitle;
-            onTollbarButtonHelp.Click += onHelpAboutButtonClicked;
-            onTollbarButtonHelp.ScreenTip = Localization.ui.buttonHelpScreenTip;
-            onTollbarButtonHelp.SuperTip = Localization.ui.buttonHelpSuperTip;
-            onTollbarButtonHelp.Tag = "Help";
-            toolbarPopup.PopupControls.Add(onTollbarButtonHelp);
-            ToolbarButton onTollbarButtonSupport = new ToolbarButton();
-            onTollbarButtonSupport.Image = Images.support;
-            onTollbarButtonSupport.Text = Localization.ui.buttonSupportTitle;
-            onTollbarButtonSupport.Click += onHelpAboutButtonClicked;
-            onTollbarButtonSupport.ScreenTip = Localization.ui.buttonSupportScreenTip;
-            onTollbarButtonSupport.SuperTip = Localization.ui.buttonSupportSuperTip;
-            onTollbarButtonSupport.Tag = "Support";
-            toolbarPopup.PopupControls.Add(onTollbarButtonSupport);
+            ToolbarButton onToolbarButtonAbout = new ToolbarButton();
+            onToolbarButtonAbout.Image = Images.about;
+            onToolbarButtonAbout.Text = Localization.ui.buttonAboutTitle;
+            onToolbarButtonAbout.Click += onHelpAboutButtonClicked;
+            onToolbarButtonAbout.ScreenTip = Localization.ui.buttonAboutScreenTip;
+            onToolbarButtonAbout.SuperTip = Localization.ui.buttonAboutSuperTip;
+            onToolbarButtonAbout.Tag = "About";
+            toolbarPopup.PopupControls.Add(onToolbarButtonAbout);
+            ToolbarButton onToolbarButtonHelp = new ToolbarButton();
+            onToolbarButtonHelp.Image = Images.help;
+            onToolbarButtonHelp.Text = Localization.ui.buttonHelpTitle;
+            onToolbarButtonHelp.Click += onHelpAboutButtonClicked;
+            onToolbarButtonHelp.ScreenTip = Localization.ui.buttonHelpScreenTip;
+            onToolbarButtonHelp.SuperTip = Localization.ui.buttonHelpSuperTip;
+            onToolbarButtonHelp.Tag = "Help";
+            toolbarPopup.PopupControls.Add(onToolbarButtonHelp);
+            ToolbarButton onToolbarButtonSupport = new ToolbarButton();
+            onToolbarButtonSupport.Image = Images.support;
+            onToolbarButtonSupport.Text = Localization.ui.buttonSupportTitle;
+            onToolbarButtonSupport.Click += onHelpAboutButtonClicked;
+            onToolbarButtonSupport.ScreenTip = Localization.ui.buttonSupportScreenTip;
+            onToolbarButtonSupport.SuperTip = Localization.ui.buttonSupportSuperTip;
+            onToolbarButtonSupport.Tag = "Support";
+            toolbarPopup.PopupControls.Add(onToolbarButtonSupport);
 
             return toolbarPopup;
         }
@@ -370,9 +370,9 @@ namespace AddinExpress.AddIns.xlSmartToolbar
                 ToolbarButton alignLeftButton = new ToolbarButton(cmdBars, "AlignLeft", true);
                 alignLeftButton.SuperTip = Localization.ui.alignLeftSuperTip;
                 alignPopup.PopupControls.Add(alignLeftButton);
-                ToolbarButton alignCetnerButton = new ToolbarButton(cmdBars, "AlignCenter", true);
-                alignCetnerButton.SuperTip = Localization.ui.alignCenterSuperTip;
-                alignPopup.PopupControls.Add(alignCetnerButton);
+                ToolbarButton alignCenterButton = new ToolbarButton(cmdBars, "AlignCenter", true);
+                alignCenterButton.SuperTip = Localization.ui.alignCenterSuperTip;
+                alignPopup.PopupControls.Add(alignCenterButton);
                 ToolbarButton alignRightButton = new ToolbarButton(cmdBars, "AlignRight", true);
                 alignRightButton.SuperTip = Localization.ui.alignRightSuperTip;
                 alignPopup.PopupControls.Add(alignRightButton);
@@ -416,7 +416,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
                 ToolbarPopup conditionalFormattingPopup = new ToolbarPopup();
                 ToolbarButton conditionalFormattingHighButton = new ToolbarButton(cmdBars, "ConditionalFormattingHighlightGreaterThan");
                 conditionalFormattingPopup.PopupControls.Add(conditionalFormattingHighButton);
-                            ToolbarButton conditionalFormattingLowButton = new ToolbarButton(cmdBars, "ConditionalFormattingHighlightLessThan");
+                ToolbarButton conditionalFormattingLowButton = new ToolbarButton(cmdBars, "ConditionalFormattingHighlightLessThan");
                 conditionalFormattingPopup.PopupControls.Add(conditionalFormattingLowButton);
                 ToolbarButton conditionalFormattingBetweenButton = new ToolbarButton(cmdBars, "ConditionalFormattingHighlightBetween");
                 conditionalFormattingPopup.PopupControls.Add(conditionalFormattingBetweenButton);
@@ -452,41 +452,39 @@ namespace AddinExpress.AddIns.xlSmartToolbar
                 conditionalFormattingDropDown.SuperTip = Localization.ui.conditionalFormattingMenuSuperTip;
                 controls.Add(conditionalFormattingDropDown);
                 controls.Add(new ToolbarSeparator());
-                ToolbarPopup removePopup = new ToolbarPopup();
-                // Despite the variable names, this popup starts with insert commands
-                // ("CellsInsertDialog", "SheetRowsInsert", and so on) and only after the long
-                // separator lists the delete commands.
-                ToolbarButton cellsDeleteDialogButton = new ToolbarButton(cmdBars, "CellsInsertDialog");
-                cellsDeleteDialogButton.ScreenTip = Localization.ui.cellsInsertDialogScreenTip;
-                cellsDeleteDialogButton.SuperTip = string.Empty;
-                removePopup.PopupControls.Add(cellsDeleteDialogButton);
-                ToolbarButton rowsDeleteButton = new ToolbarButton(cmdBars, "SheetRowsInsert");
-                rowsDeleteButton.ScreenTip = Localization.ui.sheetRowsInsertScreenTip;
-                removePopup.PopupControls.Add(rowsDeleteButton);
-                ToolbarButton columnsDeleteButton = new ToolbarButton(cmdBars, "SheetColumnsInsert");
-                columnsDeleteButton.ScreenTip = Localization.ui.sheetColumnsInsertScreenTip;
-                removePopup.PopupControls.Add(columnsDeleteButton);
-                ToolbarButton sheetDeleteButton = new ToolbarButton(cmdBars, "SheetInsert");
-                sheetDeleteButton.ScreenTip = Localization.ui.sheetInsertScreenTip;
-                removePopup.PopupControls.Add(sheetDeleteButton);
-                removePopup.PopupControls.Add(new ToolbarLongSeparator());
+                ToolbarPopup insertDeletePopup = new ToolbarPopup();
+                // The insert commands come first; the delete commands follow the long separator.
+                ToolbarButton cellsInsertDialogButton = new ToolbarButton(cmdBars, "CellsInsertDialog");
+                cellsInsertDialogButton.ScreenTip = Localization.ui.cellsInsertDialogScreenTip;
+                cellsInsertDialogButton.SuperTip = string.Empty;
+                insertDeletePopup.PopupControls.Add(cellsInsertDialogButton);
+                ToolbarButton rowsInsertButton = new ToolbarButton(cmdBars, "SheetRowsInsert");
+                rowsInsertButton.ScreenTip = Localization.ui.sheetRowsInsertScreenTip;
+                insertDeletePopup.PopupControls.Add(rowsInsertButton);
+                ToolbarButton columnsInsertButton = new ToolbarButton(cmdBars, "SheetColumnsInsert");
+                columnsInsertButton.ScreenTip = Localization.ui.sheetColumnsInsertScreenTip;
+                insertDeletePopup.PopupControls.Add(columnsInsertButton);
+                ToolbarButton sheetInsertButton = new ToolbarButton(cmdBars, "SheetInsert");
+                sheetInsertButton.ScreenTip = Localization.ui.sheetInsertScreenTip;
+                insertDeletePopup.PopupControls.Add(sheetInsertButton);
+                insertDeletePopup.PopupControls.Add(new ToolbarLongSeparator());
                 ToolbarButton cellsDeleteButton = new ToolbarButton(cmdBars, "CellsDelete");
                 cellsDeleteButton.ScreenTip = Localization.ui.cellsDeleteScreenTip;
-                removePopup.PopupControls.Add(cellsDeleteButton);
+                insertDeletePopup.PopupControls.Add(cellsDeleteButton);
                 ToolbarButton rowDeleteButton = new ToolbarButton(cmdBars, "SheetRowsDelete");
                 rowDeleteButton.ScreenTip = Localization.ui.sheetRowsDeleteScreenTip;
-                removePopup.PopupControls.Add(rowDeleteButton);
+                insertDeletePopup.PopupControls.Add(rowDeleteButton);
                 ToolbarButton columnDeleteButton = new ToolbarButton(cmdBars, "SheetColumnsDelete");
                 columnDeleteButton.ScreenTip = Localization.ui.sheetColumnsDeleteScreenTip;
-                removePopup.PopupControls.Add(columnDeleteButton);
-                ToolbarButton sheetDelButton = new ToolbarButton(cmdBars, "SheetDelete");
-                sheetDelButton.ScreenTip = Localization.ui.sheetDeleteScreenTip;
-                removePopup.PopupControls.Add(sheetDelButton);
-                ToolbarDropDown removeDropDown = new ToolbarDropDown(cmdBars, "CellsInsertDialog", removePopup);
-                removeDropDown.Image = Images.remove_rows_columns;
-                removeDropDown.ScreenTip = Localization.ui.dropDownInsertDeleteScreenTip;
-                removeDropDown.SuperTip = Localization.ui.dropDownInsertDeleteSuperTip;
-                controls.Add(removeDropDown);
+                insertDeletePopup.PopupControls.Add(columnDeleteButton);
+                ToolbarButton sheetDeleteButton = new ToolbarButton(cmdBars, "SheetDelete");
+                sheetDeleteButton.ScreenTip = Localization.ui.sheetDeleteScreenTip;
+                insertDeletePopup.PopupControls.Add(sheetDeleteButton);
+                ToolbarDropDown insertDeleteDropDown = new ToolbarDropDown(cmdBars, "CellsInsertDialog", insertDeletePopup);
+                insertDeleteDropDown.Image = Images.remove_rows_columns;
+                insertDeleteDropDown.ScreenTip = Localization.ui.dropDownInsertDeleteScreenTip;
+                insertDeleteDropDown.SuperTip = Localization.ui.dropDownInsertDeleteSuperTip;
+                controls.Add(insertDeleteDropDown);
                 controls.Add(new ToolbarSeparator());
                 ToolbarPopup sumPopup = new ToolbarPopup();
                 ToolbarButton sumSignButton = new ToolbarButton(cmdBars, "AutoSum");
@@ -512,7 +510,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
                 sumPopup.PopupControls.Add(minButton);
                 sumPopup.PopupControls.Add(new ToolbarLongSeparator());
                 ToolbarButton moreFunctionsButton = new ToolbarButton(cmdBars, "AutoSumMoreFunctions", false, true);
-moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.ToolbarImageSize);
+                moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.ToolbarImageSize);
                 sumPopup.PopupControls.Add(moreFunctionsButton);
                 ToolbarDropDown sumDropDown = new ToolbarDropDown(cmdBars, "AutoSum", sumPopup);
                 sumDropDown.ScreenTip = Localization.ui.dropDownFunctionsScreenTip;
@@ -779,8 +777,8 @@ moreFunctionsButton.Image = MSOUtils.GetImage(cmdBars, "FunctionWizard", Consts.
         private void onAddinStartupComplete(object sender, EventArgs e)
         {
             _Application app = module.HostApplication as _Application;
-            bool isExcel = app != null ? app.UserControl : false;
-            if (isExcel)
+            bool userControl = app != null ? app.UserControl : false;
+            if (userControl)
             {
 
                 if (AddinExpress.AddIns.Common.XlTaskPanesManager.GetInstance().FormsManager == null){};
