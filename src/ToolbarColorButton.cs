@@ -68,7 +68,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 		{
 			this.AllowPressed = false;
 			this.setDefaultSize();
-			this.Font = new Font("Segoe UI", (float)9, FontStyle.Regular);
+			this.Font = new Font("Segoe UI", 9, FontStyle.Regular);
 		}
 
 		public void setDefaultSize()
@@ -83,7 +83,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			get
 			{
 				int arrowWidth = DPIUtils.GetSizeFromDpiInt(Consts.ToolbarColorArrowWidth);
-				return new Rectangle(0, 0, this.Width - (arrowWidth), this.Height);
+				return new Rectangle(0, 0, this.Width - arrowWidth, this.Height);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			get
 			{
 				int arrowWidth = DPIUtils.GetSizeFromDpiInt(Consts.ToolbarColorArrowWidth);
-				return new Rectangle(this.Width - (arrowWidth), 0, arrowWidth, this.Height);
+				return new Rectangle(this.Width - arrowWidth, 0, arrowWidth, this.Height);
 			}
 		}
 
@@ -179,8 +179,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				// Centres the icon. The integer division rounds down, so odd leftover space leaves
 				// one extra pixel on the right or bottom.
 				iconBounds = new Rectangle(
-					r.X + Convert.ToInt32((r.Width - imageSize.Width) / 2), 
-					r.Y + Convert.ToInt32((r.Height - imageSize.Height) / 2), 
+					r.X + (r.Width - imageSize.Width) / 2, 
+					r.Y + (r.Height - imageSize.Height) / 2, 
 					imageSize.Width, 
 					imageSize.Height);
 				if (this.Enabled)
@@ -195,7 +195,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 			// The colour bar sits horizontally centred, colorIndent above the bottom edge.
 			Rectangle colorRect = new Rectangle(
-				r.X + Convert.ToInt32((r.Width - colorWidth) / 2), 
+				r.X + (r.Width - colorWidth) / 2, 
 				r.Y + r.Height - colorHeight - colorIndent, 
 				colorWidth, 
 				colorHeight);
@@ -227,8 +227,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			Image downArrowImage = Images.bottom_arrow;
 			Size downArrowImageSize = new Size(DPIUtils.GetSizeFromDpiInt(downArrowImage.Width), DPIUtils.GetSizeFromDpiInt(downArrowImage.Height));
 			Rectangle downArrowImageBounds = new Rectangle(
-				r.X + Convert.ToInt32((r.Width - downArrowImageSize.Width) / 2), 
-				r.Y + Convert.ToInt32((r.Height - downArrowImageSize.Height) / 2), 
+				r.X + (r.Width - downArrowImageSize.Width) / 2, 
+				r.Y + (r.Height - downArrowImageSize.Height) / 2, 
 				downArrowImageSize.Width, 
 				downArrowImageSize.Height);
 			e.Graphics.DrawImage(downArrowImage, downArrowImageBounds);
@@ -344,9 +344,9 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 			// Slot 32 of the workbook palette is borrowed to seed the edit-colour dialog, and the
 			// caller's value is put back afterwards.
-			int themeColorIndex = 32;
-			object oriColor = null;
-			object curColor = null;
+			int paletteColorIndex = 32;
+			object pickedColor = null;
+			object savedColor = null;
 
 			try
 			{
@@ -366,14 +366,14 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 				// Keep the slot's value before overwriting it, so the palette can be restored once
 				// the dialog closes, confirmed or not.
-				curColor = ((Microsoft.Office.Interop.Excel._Workbook)wb).get_Colors(themeColorIndex);
+				savedColor = ((Microsoft.Office.Interop.Excel._Workbook)wb).get_Colors(paletteColorIndex);
 
 				// Setting the color to what should be displayed in the pop-up
-				((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, ColorTranslator.ToOle(this.Color));
+				((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(paletteColorIndex, ColorTranslator.ToOle(this.Color));
 
 				// Show returns true only when the user confirms. On cancel, the colour stays and
 				// only the palette slot is restored.
-				if (dlg.Show(themeColorIndex
+				if (dlg.Show(paletteColorIndex
 					, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value
 					, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value
 					, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value
@@ -381,13 +381,12 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				{
 					// Read the picked colour before restoring the slot, because the restore
 					// overwrites the value the dialog left there.
-					oriColor = ((Microsoft.Office.Interop.Excel._Workbook)wb).get_Colors(themeColorIndex);
-					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, curColor); // restoring
+					pickedColor = ((Microsoft.Office.Interop.Excel._Workbook)wb).get_Colors(paletteColorIndex);
+					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(paletteColorIndex, savedColor); // restoring
 
 					// The palette stores an OLE colour (BGR integer), so it is converted back to a
 					// System.Drawing.Color.
-					Color currentColor = ColorTranslator.FromOle(Convert.ToInt32(oriColor));
-					this.Color = currentColor;
+					this.Color = ColorTranslator.FromOle(Convert.ToInt32(pickedColor));
 
 					base.OnClick(EventArgs.Empty);
 				}
@@ -396,8 +395,8 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			{
 				// Once the slot was read, it is restored on every exit, so a cancelled or failed
 				// dialog leaves the palette as it was too.
-				if (curColor != null)
-					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(themeColorIndex, curColor); // restoring
+				if (savedColor != null)
+					((Microsoft.Office.Interop.Excel._Workbook)wb).set_Colors(paletteColorIndex, savedColor); // restoring
 				// Runs on every exit, including the early returns above, so the COM references
 				// obtained so far are released.
 				adxUtils.ReleaseComObject(dialogs);
