@@ -103,14 +103,14 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
         }
 
         // Centres the icon; for a 40-pixel button and a 32-pixel image, the x offset is 4.
-        var imageX = rect.X + System.Convert.ToInt32((this.Width - imageSize.Width) / 2);
+        var imageX = rect.X + (this.Width - imageSize.Width) / 2;
         // With text shown, the icon moves to the left edge plus the text indent so the label fits
         // after it.
         if (ShowText)
           imageX = rect.X + Common.DPIUtils.GetSizeFromDpiInt(Consts.ToolbarButtonTextIndent);
 
         imageRect = new System.Drawing.Rectangle(imageX,
-                                                 rect.Y + System.Convert.ToInt32((this.Height - imageSize.Height) / 2),
+                                                 rect.Y + (this.Height - imageSize.Height) / 2,
                                                  imageSize.Width, imageSize.Height);
         // The hover image is used only while the mouse is over the button; otherwise the normal
         // image is drawn.
