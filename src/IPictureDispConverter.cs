@@ -32,7 +32,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
       public Int32 biXPelsPerMeter;
       public Int32 biYPelsPerMeter;
       public Int32 biClrUsed;
-      public Int32 bitClrImportant;
+      public Int32 biClrImportant;
     }
 
     public struct DIBSECTION {
@@ -135,11 +135,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
       for (int x = 0; x < ds.dsBmih.biWidth; x++)
         for (int y = 0; y < ds.dsBmih.biHeight; y++) {
           // Pixel offset in row-major order: in a 32-wide image, x 3 and y 2 give 67.
-          int relativeWidth = y * ds.dsBmih.biWidth + x;
-          if (argbs[relativeWidth].rgbReserved == 0) {
-            argbs[relativeWidth].rgbRed = 0;
-            argbs[relativeWidth].rgbGreen = 0;
-            argbs[relativeWidth].rgbBlue = 0;
+          int pixelIndex = y * ds.dsBmih.biWidth + x;
+          if (argbs[pixelIndex].rgbReserved == 0) {
+            argbs[pixelIndex].rgbRed = 0;
+            argbs[pixelIndex].rgbGreen = 0;
+            argbs[pixelIndex].rgbBlue = 0;
           }
         }
       var bitmap = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
@@ -175,12 +175,12 @@ namespace AddinExpress.AddIns.xlSmartToolbar {
       // row height - 1 - y.
       for (int x = 0; x < ds.dsBmih.biWidth; x++) {
         for (int y = 0; y < ds.dsBmih.biHeight; y++) {
-          int relativeWidth = y * ds.dsBmih.biWidth + x;
-          if (argbs[relativeWidth].rgbReserved == 0)
+          int pixelIndex = y * ds.dsBmih.biWidth + x;
+          if (argbs[pixelIndex].rgbReserved == 0)
             continue;
           // Uses the stored alpha and colour without un-premultiplying.
           bitmap.SetPixel(x, height - 1 - y,
-                          System.Drawing.Color.FromArgb(argbs[relativeWidth].rgbReserved, argbs[relativeWidth].rgbRed, argbs[relativeWidth].rgbGreen, argbs[relativeWidth].rgbBlue));
+                          System.Drawing.Color.FromArgb(argbs[pixelIndex].rgbReserved, argbs[pixelIndex].rgbRed, argbs[pixelIndex].rgbGreen, argbs[pixelIndex].rgbBlue));
         }
       }
       return bitmap;

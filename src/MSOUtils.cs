@@ -159,11 +159,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar
     {
       try
       {
-        object objSupertip = commandBars.GetType().InvokeMember("GetScreentipMso", BindingFlags.InvokeMethod, null, commandBars, new object[] { idMso });
-        if (objSupertip == null)
+        object objScreentip = commandBars.GetType().InvokeMember("GetScreentipMso", BindingFlags.InvokeMethod, null, commandBars, new object[] { idMso });
+        if (objScreentip == null)
           return string.Empty;
         else
-          return objSupertip.ToString();
+          return objScreentip.ToString();
       }
       catch (Exception) { ;}
       return string.Empty;
@@ -257,11 +257,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar
     {
       try
       {
-        object objEnabled = commandBars.GetType().InvokeMember("GetPressedMso", BindingFlags.InvokeMethod, null, commandBars, new object[] { idMso });
-        if (objEnabled == null)
+        object objPressed = commandBars.GetType().InvokeMember("GetPressedMso", BindingFlags.InvokeMethod, null, commandBars, new object[] { idMso });
+        if (objPressed == null)
           return false;
         else
-          return Convert.ToBoolean(objEnabled);
+          return Convert.ToBoolean(objPressed);
       }
       catch (Exception) { ;}
       return false;

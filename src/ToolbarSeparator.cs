@@ -26,16 +26,16 @@ namespace AddinExpress.AddIns.xlSmartToolbar
             Color backColor = Styles.BackgroundColor;
             SolidBrush brush = new SolidBrush(backColor);
             e.Graphics.FillRectangle(brush, rect);
-			if (brush != null) { brush.Dispose(); };
+			if (brush != null) { brush.Dispose(); }
 			brush = null;
 
-            SolidBrush pen = new SolidBrush(Styles.SeparatorColor);
-            Pen p = new Pen(pen, 1);
-            e.Graphics.DrawLine(p, new Point(rect.X, rect.Y), new Point(rect.X + rect.Width, rect.Y));
-			if (p != null) { p.Dispose(); };
-			p = null;
-			if (pen != null) { pen.Dispose(); };
-			pen = null;
+            SolidBrush lineBrush = new SolidBrush(Styles.SeparatorColor);
+            Pen linePen = new Pen(lineBrush, 1);
+            e.Graphics.DrawLine(linePen, new Point(rect.X, rect.Y), new Point(rect.X + rect.Width, rect.Y));
+			if (linePen != null) { linePen.Dispose(); }
+			linePen = null;
+			if (lineBrush != null) { lineBrush.Dispose(); }
+			lineBrush = null;
 		}
 	}
 }
