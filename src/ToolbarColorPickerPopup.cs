@@ -14,7 +14,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
     using Excel = Microsoft.Office.Interop.Excel;
 	using Microsoft.Office.Core;
 
-	using MSO2005 = AddinExpress.MSO;
+	using AddinExpress.MSO;
 
 	/// <summary>Represents the Smart Toolbar color picker drop-down form.</summary>
 	public class ToolbarColorPickerPopup : EXForm
@@ -53,11 +53,11 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 		private static Color styleBorderColor = System.Drawing.Color.FromArgb(198, 198, 198);
 
 		private static Color styleButtonsBackground = System.Drawing.Color.White;
-		private static Color styleButtonsHighlitedColor = System.Drawing.Color.FromArgb(211, 240, 224);
+		private static Color styleButtonsHighlightedColor = System.Drawing.Color.FromArgb(211, 240, 224);
 		private static Color styleButtonsFontColor = System.Drawing.Color.FromArgb(94, 94, 94);
 
 		private static Color styleColorBoxBordersColor = System.Drawing.Color.FromArgb(231, 230, 230);
-		private static Color styleColorBoxHighlitedColor = System.Drawing.Color.FromArgb(242, 148, 54);
+		private static Color styleColorBoxHighlightedColor = System.Drawing.Color.FromArgb(242, 148, 54);
 		private static Color styleColorBoxSelectedColor = System.Drawing.Color.FromArgb(229, 72, 16);
 		private static Color styleColorBoxInnerBorderColor = System.Drawing.Color.FromArgb(255, 226, 148);
 
@@ -177,13 +177,13 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			// Calculate control width based on location of color buttons
 			int w = defaultBordersWidth * 4 + defaultColumnsCount * colorButtonWidth;
 
-			// Calculate control height for specidied settings
+			// Calculate control height for specified settings
 			int h = defaultBordersWidth * 4 + defaultColorButtonsMargins * 4 + 
 				DPIUtils.GetSizeFromDpiInt(defaultButtonsHeight) + DPIUtils.GetSizeFromDpiInt(defaultCaptionsHeight) * 2 + 
 				colorButtonHeight * (defaultRowsCount + 1) + 
-			    + defaultColorButtonsFirstRowIndent;
+			    defaultColorButtonsFirstRowIndent;
 
-			// Resize the control to calculated zie
+			// Resize the control to calculated size
 			this.Size = new System.Drawing.Size(w, h);
 
 			// Init the control rectangles
@@ -225,7 +225,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 			// Theme colors rectangle
 			this.rectThemeColors = new Rectangle(rectContent.X, rectThemeColorsCaption.Bottom, rectContent.Width, 
-				colorButtonHeight * 6 + defaultColorButtonsMargins * 2 + defaultColorButtonsFirstRowIndent);
+				colorButtonHeight * defaultRowsCount + defaultColorButtonsMargins * 2 + defaultColorButtonsFirstRowIndent);
 
 			// Standard colors caption rectangle
 			this.rectStandardColorsCaption = new Rectangle(rectContent.X, rectThemeColors.Bottom, rectContent.Width, 
@@ -241,7 +241,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 		
 			// And all given color boxes rectangles
 			this.rectsThemeColors = this.getThemeColorsRects();
-			// Recomputed from scratch on every call; setSize is the only caller shown.
+			// Recomputed from scratch on every call; setSize is the only caller.
 			this.rectsStandardColors = this.getStandardColorsRects();
 		}
 
@@ -284,7 +284,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			return rects;			
 		}
 
-		// Calculctes rectangles for the standard colors.
+		// Calculates rectangles for the standard colors.
 		private List<Rectangle> getStandardColorsRects()
 		{
 			Rectangle rectColors = this.rectStandardColors;
@@ -308,7 +308,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 		}
 
 		// Paints a color box
-		private void paintColorBox(Graphics g, Color color, Rectangle rect, bool selected, bool highlited, bool topBorder, bool bottomBorder)
+		private void paintColorBox(Graphics g, Color color, Rectangle rect, bool selected, bool highlighted, bool topBorder, bool bottomBorder)
 		{
 			// The box is inset by the margin on both sides inside its hit rectangle, so a 17 px
 			// cell gives a 13 px wide swatch at 96 DPI.
@@ -322,12 +322,12 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 			// Hover takes priority over selection for the outer border colour; both get the same
 			// inner border.
-			if ((highlited || selected)) 
+			if (highlighted || selected) 
 			{
 				// The inner border is 1 px inside the outer one, producing a two-tone frame.
 				Rectangle innerBorderRect = new Rectangle(boxRect.X + 1, boxRect.Y + 1, boxRect.Width - 2, boxRect.Height - 2);
 
-				ControlPaint.DrawBorder(g, boxRect, highlited ? styleColorBoxHighlitedColor : styleColorBoxSelectedColor, ButtonBorderStyle.Solid);
+				ControlPaint.DrawBorder(g, boxRect, highlighted ? styleColorBoxHighlightedColor : styleColorBoxSelectedColor, ButtonBorderStyle.Solid);
 				ControlPaint.DrawBorder(g, innerBorderRect, styleColorBoxInnerBorderColor, ButtonBorderStyle.Solid);
 			}
 			else 
@@ -401,10 +401,10 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				bool selected = (color.Equals(CurrentColor));
 
 				// Is the mouse hover that button?
-				bool highlited = (i == this.mouseOverThemeColorIndex);
+				bool highlighted = (i == this.mouseOverThemeColorIndex);
 				
 				// Paint the color box
-				this.paintColorBox(g, color, this.rectsThemeColors[i], selected, highlited, row <= 1, row == 0 || row == defaultRowsCount - 1);
+				this.paintColorBox(g, color, this.rectsThemeColors[i], selected, highlighted, row <= 1, row == 0 || row == defaultRowsCount - 1);
 
 				// Determine row and column of the button
 				column++;
@@ -456,10 +456,10 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				bool selected = (color.Equals(CurrentColor));
 
 				// Is the mouse hover that button?
-				bool highlited = (i == this.mouseOverStandardColorIndex);
+				bool highlighted = (i == this.mouseOverStandardColorIndex);
 				
 				// Paint the color box
-				this.paintColorBox(g, color, this.rectsStandardColors[i], selected, highlited, true, true);
+				this.paintColorBox(g, color, this.rectsStandardColors[i], selected, highlighted, true, true);
 			}
 		}
 
@@ -482,7 +482,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 											null, cbs, new object[] { "FontShadingColorMoreColorsDialog", 16, 16 });
 				if (oImage == null)	{ return null; }
 
-				result = IPictureDispConverter.ConvertPixelByPixel((MSO2005.IPictureDisp)oImage);
+				result = IPictureDispConverter.ConvertPixelByPixel((IPictureDisp)oImage);
 				System.Diagnostics.Debug.Assert(result != null, "Image is null.");
 			}
 			catch (Exception) {}
@@ -504,7 +504,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			Rectangle rectButton = this.rectMoreColorsButton;
 
 			Color color = styleButtonsBackground;
-			if (this.mouseOverMoreColorsButton) { color = styleButtonsHighlitedColor; }
+			if (this.mouseOverMoreColorsButton) { color = styleButtonsHighlightedColor; }
 			SolidBrush solidBrush = new SolidBrush(color);
 			g.FillRectangle(solidBrush, rectButton);
 			solidBrush.Dispose(); solidBrush = null;
@@ -534,7 +534,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 				Size size = new Size(DPIUtils.GetSizeFromDpiInt(moreColorsImage.Width), DPIUtils.GetSizeFromDpiInt(moreColorsImage.Height));
 				Rectangle rectImage = new Rectangle(
 						rectButton.X + defaultColorButtonsHorizontalIndent,
-						rectButton.Y + Convert.ToInt32((rectButton.Height - size.Height) / 2) + 1,
+						rectButton.Y + (rectButton.Height - size.Height) / 2 + 1,
 						size.Width, size.Height - 1);
 				g.DrawImage(moreColorsImage, rectImage);
 				moreColorsImage.Dispose(); moreColorsImage = null;
@@ -572,7 +572,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 			}
 		}
 
-		// Index of a the mouse hover color box in the standard colors collection
+		// Index of the mouse hover color box in the standard colors collection
 		private int mouseOverStandardColorIndex
 		{
 			get { return _mouseOverStandardColorIndex; }
@@ -592,7 +592,7 @@ namespace AddinExpress.AddIns.xlSmartToolbar
 
 		private int _mouseOverStandardColorIndex = -1;
 
-		// Index of a the mouse hover color box in the theme colors collection
+		// Index of the mouse hover color box in the theme colors collection
 		private int mouseOverThemeColorIndex
 		{
 			get { return _mouseOverThemeColorIndex; }
